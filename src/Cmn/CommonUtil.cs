@@ -18,7 +18,7 @@ namespace Cmn
     //------------------------------------------------------------------------
     // 共通定義
     //------------------------------------------------------------------------
-    public static class CommonUtil
+    public static class jC
 	{
         // ゼロ判定用定数
 		public const float Epsilon = 0.0001f;
@@ -309,7 +309,7 @@ namespace Cmn
 				if( h < 0.0f ) { h += 360.0f; }
 				B = calcRGBForHLS( max, min, h );
 			}
-			return new Color( (byte)R, (byte)G, (byte)B, 255 );
+			return new Color( (byte)R, (byte)G, (byte)B, (byte)255 );
 		}
 
 		/// <summary>
@@ -378,7 +378,7 @@ namespace Cmn
 						break;
 				}
 			}
-			return new Color( (byte)R, (byte)G, (byte)B, 255 );
+			return new Color( (byte)R, (byte)G, (byte)B, (byte)255 );
 		}
 
 

@@ -15,6 +15,9 @@ using DebugSample;
 
 namespace Cmn
 {
+    // AddQueueで予約する更新関数
+    public delegate void UpdateFunction(GameTime gametime);
+
     class ThreadPoolThread : IDisposable
     {
         //---------------------------------

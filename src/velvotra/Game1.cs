@@ -167,7 +167,6 @@ namespace velvotra
                 }
             }
             MediaPlayer.Stop();
-            MediaPlayer.IsVisualizationEnabled = true;
             MediaPlayer.IsShuffled = true;
             MediaPlayer.IsRepeating = false;
             MediaPlayer.Volume = 0.2f;
