@@ -195,7 +195,7 @@ namespace velvotra.Tests
                 }
                 Assert.True(text > 0);
 
-                Assert.Equal(0, Array.FindAll(DrawTo(game, target), p => p != Color.Transparent).Length);
+                Assert.Empty(Array.FindAll(DrawTo(game, target), p => p != Color.Transparent));
             }
         }
 
