@@ -22,13 +22,13 @@ namespace velvotra
         public static float HakkaCntMax;   // 発火後に光っているステップ数
 
         // 電位
-        public float Deni;
+        float Deni;
         // 周囲から予約された入力（YoyakuAddで電位に加える）
         public float Yoyaku;
         // このステップで発火したか
         public bool HakkaF;
         // 残りの点灯ステップ数
-        public int HakkaCnt;
+        int HakkaCnt;
         // 表示色
         public Color Col = Color.Black;
 
