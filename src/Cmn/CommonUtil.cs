@@ -88,7 +88,7 @@ namespace Cmn
                 TimeRuler.DrawOrder = 150;
                 FpsCounter = new FpsCounter(aGame);
                 aGame.Components.Add(FpsCounter);
-                TimeRuler.DrawOrder = 150;
+                FpsCounter.DrawOrder = 150;
             }
 
             // フォント描画マネージャ

@@ -3,8 +3,8 @@
  * game component registered as a service, collects UpdateFunction delegates through AddQueue and
  * hands them out in Update or Start. Each ThreadPoolThread owns one thread that loops: run its
  * task, mark itself idle, then block on an auto-reset event until SetTask hands it work or Stop
- * tells it to leave. Worker threads start only when first needed, and a group number tags the
- * workers of one Start call so it can wait for that batch.
+ * tells it to leave; Stop waits for it to end. Worker threads start only when first needed, and
+ * a group number tags the workers of one Start call so it can wait for that batch.
  */
 using System;
 using System.Threading;
@@ -84,15 +84,16 @@ namespace Cmn
         //----------------------------------------
         public void ThreadFunction()
         {
-            // The first pass finds no task and goes straight to waiting; clearing the delegate
-            // afterwards means the wake-up from Stop runs nothing.
+            // The first pass finds no task and goes straight to waiting, idle since Start; only
+            // the end of a task marks it idle, so a task handed over before the first wait keeps
+            // it busy. Clearing the delegate means the wake-up from Stop runs nothing.
             do {
                 if (processfunc != null) {
                     processfunc(gametime);
                     processfunc = null;
+                    IsIdle = true;
                 }
                 if (!needexit) {
-                    IsIdle = true;
                     // An AutoResetEvent stays signalled if Set comes before WaitOne, so a task
                     // handed over just before this line is not missed.
                     ThreadIdleEvent.WaitOne();
@@ -125,19 +126,20 @@ namespace Cmn
         }
         public void Stop()
         {
-            // needexit is raised before the events are dropped, so a busy worker sees it after its
-            // task and skips waiting on the cleared event, while an idle one is woken to leave.
-            // Stop returns without waiting for the thread to end.
+            // needexit is raised before the event is set, so a busy worker sees it after its task
+            // and an idle one is woken to leave. Stop waits for the thread to end before the
+            // events are closed, so a later Start never runs beside the old thread.
             if (IsEnable) {
                 processfunc = null;
                 needexit = true;
-                if (IsIdle) {
-                    ThreadIdleEvent.Set();
-                }
+                ThreadIdleEvent.Set();
+                thread.Join();
                 IsEnable = false;
                 IsIdle = true;
 
                 thread = null;
+                ThreaExitEvent.Close();
+                ThreadIdleEvent.Close();
                 ThreaExitEvent = null;
                 ThreadIdleEvent = null;
             }

@@ -271,5 +271,31 @@ namespace velvotra.Tests
             pool.Start(time, true);
             Assert.Equal(new[] { 2 }, ran);
         }
+
+        [Fact]
+        public void StopLetsTheRunningTaskEndBeforeARestart()
+        {
+            pool = new ThreadPool(game, 1);
+            pool.AddQueue(Task(1, 200));
+            pool.Start(time, false);
+            Thread.Sleep(50);
+            pool.Stop();
+            pool.AddQueue(Task(2, 300));
+            pool.Start(time, true);
+            Assert.Equal(new[] { 1, 2 }, ran);
+        }
+
+        [Fact]
+        public void ExitwaitWaitsForEachNewWorker()
+        {
+            pool = new ThreadPool(game, 1);
+            for (int i = 1; i <= 100; i++)
+            {
+                pool.AddQueue(Task(i, 20));
+                pool.Start(time, true);
+                Assert.Contains(i, ran);
+                pool.Stop();
+            }
+        }
     }
 }

@@ -207,7 +207,8 @@ namespace velvotra
                         int UpX = (x + dx + NeuronAry.GetLength(0)) % NeuronAry.GetLength(0);
                         int UpZ = (z + dz + NeuronAry.GetLength(1)) % NeuronAry.GetLength(1);
 
-                        NeuronAry[UpX, UpZ, NANum].Yoyaku += jNeuron.HakkaTame;
+                        lock (NeuronAry[UpX, UpZ, NANum])
+                            NeuronAry[UpX, UpZ, NANum].Yoyaku += jNeuron.HakkaTame;
                     }
                 }
             }
@@ -222,7 +223,8 @@ namespace velvotra
                         int UpX = (x + dx + NeuronAry.GetLength(0)) % NeuronAry.GetLength(0);
                         int UpZ = (z + dz + NeuronAry.GetLength(1)) % NeuronAry.GetLength(1);
 
-                        NeuronAry[UpX, UpZ,NANum].Yoyaku -= jNeuron.HakkaYokusei;
+                        lock (NeuronAry[UpX, UpZ,NANum])
+                            NeuronAry[UpX, UpZ,NANum].Yoyaku -= jNeuron.HakkaYokusei;
                     }
                 }
             }

@@ -32,27 +32,34 @@ namespace velvotra
         // 表示色
         public Color Col = Color.Black;
 
+        // 予約と電位は別のスレッドからも触られるので、このニューロンでロックする
         public void YoyakuAdd()
         {
-            Deni += Yoyaku;
-            Yoyaku = 0;
+            lock (this)
+            {
+                Deni += Yoyaku;
+                Yoyaku = 0;
+            }
         }
 
         public void Update(float aColSyuuki, Random rand)
         {
-            Deni += rand.NextF() * NoisePow;
-            Deni -= Deni * More;
+            lock (this)
+            {
+                Deni += rand.NextF() * NoisePow;
+                Deni -= Deni * More;
 
-            HakkaF = false;
-            if (HakkaCnt > 0)
-            {
-                HakkaCnt--;
-            }
-            else if (Deni >= HakkaSikii)
-            {
-                HakkaF = true;
-                Deni = 0;
-                HakkaCnt = (int)HakkaCntMax;
+                HakkaF = false;
+                if (HakkaCnt > 0)
+                {
+                    HakkaCnt--;
+                }
+                else if (Deni >= HakkaSikii)
+                {
+                    HakkaF = true;
+                    Deni = 0;
+                    HakkaCnt = (int)HakkaCntMax;
+                }
             }
 
             if (HakkaCnt > 0)
