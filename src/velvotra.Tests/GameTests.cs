@@ -84,7 +84,7 @@ namespace velvotra.Tests
                 Assert.True(n.HakkaF);
                 Assert.NotEqual(Color.Black, n.Col);
 
-                game.UpdateNuron(0, 0, 4);
+                game.UpdateNeuron(0, 0, 4);
                 for (int dx = -2; dx <= 2; dx++)
                 {
                     for (int dz = -2; dz <= 2; dz++)

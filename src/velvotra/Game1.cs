@@ -191,7 +191,7 @@ namespace velvotra
         {
         }
 
-        public void UpdateNuron(int x,int z, int NANum)
+        public void UpdateNeuron(int x,int z, int NANum)
         {
             bool[,] aKado = new bool[3,3]{{true,true,true},
                                         {true,false,true},
@@ -460,11 +460,11 @@ namespace velvotra
 
             TPool.Update(gameTime);
 
-            for (int y = 0; y < NeuronAry.GetLength(0); y++)
+            for (int x = 0; x < NeuronAry.GetLength(0); x++)
             {
-                for (int x = 0; x < NeuronAry.GetLength(1); x++)
+                for (int y = 0; y < NeuronAry.GetLength(1); y++)
                 {
-                    NeuronAry[y, x, 4].YoyakuAdd();
+                    NeuronAry[x, y, 4].YoyakuAdd();
                 }
             }
 
@@ -500,7 +500,7 @@ namespace velvotra
                             NeuronAry[x, z, 4].Update(aColSyuuki, Rand1);
                             if (NeuronAry[x, z, 4].HakkaF)
                             {
-                                UpdateNuron(x, z, 4);
+                                UpdateNeuron(x, z, 4);
                             }
                         }
                     }
@@ -530,7 +530,7 @@ namespace velvotra
                             NeuronAry[x, z, 4].Update(aColSyuuki, Rand2);
                             if (NeuronAry[x, z, 4].HakkaF)
                             {
-                                UpdateNuron(x, z, 4);
+                                UpdateNeuron(x, z, 4);
                             }
 
                         }
@@ -561,7 +561,7 @@ namespace velvotra
                             NeuronAry[x, z, 4].Update(aColSyuuki, Rand3);
                             if (NeuronAry[x, z, 4].HakkaF)
                             {
-                                UpdateNuron(x, z, 4);
+                                UpdateNeuron(x, z, 4);
                             }
                         }
                     }
