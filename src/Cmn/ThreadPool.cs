@@ -23,7 +23,7 @@ namespace Cmn
         //---------------------------------
         // プロパティ
         //---------------------------------
-        public int ID { get; set; }
+        public int GroupID { get; set; }
         public bool IsEnable { get; private set; }
         public bool IsIdle { get; private set; }
         public int HWThreadNo { get; private set; }
@@ -31,7 +31,7 @@ namespace Cmn
 
         private Thread thread;
         private AutoResetEvent ThreadIdleEvent;
-        private AutoResetEvent ThreaExitEvent;
+        private AutoResetEvent ThreadExitEvent;
 
         private UpdateFunction processfunc;
         /// <summary>
@@ -111,9 +111,9 @@ namespace Cmn
             if (!IsEnable) {
                 thread = new Thread(ThreadFunction);
                 ThreadIdleEvent = new AutoResetEvent(false);
-                ThreaExitEvent = new AutoResetEvent(false);
+                ThreadExitEvent = new AutoResetEvent(false);
 
-                if (thread == null || ThreadIdleEvent == null || ThreaExitEvent == null) {
+                if (thread == null || ThreadIdleEvent == null || ThreadExitEvent == null) {
                     throw new InvalidOperationException(
                         "スレッドの生成に失敗しました。");
                 }
@@ -138,9 +138,9 @@ namespace Cmn
                 IsIdle = true;
 
                 thread = null;
-                ThreaExitEvent.Close();
+                ThreadExitEvent.Close();
                 ThreadIdleEvent.Close();
-                ThreaExitEvent = null;
+                ThreadExitEvent = null;
                 ThreadIdleEvent = null;
             }
         }
@@ -285,7 +285,7 @@ namespace Cmn
             // starting workers lazily; with none idle the loop stops if exitwait is false, leaving
             // the rest queued, and otherwise keeps spinning until one frees up.
             while (UpdateQueue.Count > 0) {
-                bool OverBlood = true;
+                bool AllBusy = true;
                 for (int i = 0; i < MaxThreads; i++) {
                     if (!ThreadList[i].IsEnable) {
                         ThreadList[i].Start();
@@ -293,32 +293,32 @@ namespace Cmn
                     if (ThreadList[i].IsIdle) {
                         // Tagging before SetTask lets the wait below recognise this call's
                         // workers.
-                        ThreadList[i].ID = groupid;
+                        ThreadList[i].GroupID = groupid;
                         ThreadList[i].SetTask(UpdateQueue.Dequeue(), gametime);
-                        OverBlood = false;
+                        AllBusy = false;
                         break;
                     }
                 }
-                if (OverBlood && !exitwait) {
+                if (AllBusy && !exitwait) {
                     break;
                 }
             }
 
             if (exitwait) {
-                bool processing;
+                bool allIdle;
                 // Spins until every worker tagged with this call's group number is idle; workers
                 // from earlier calls are not waited on.
                 do {
-                    processing = true;
-                    foreach (var threadpool in ThreadList) {
-                        if (groupid == threadpool.ID) {
-                            if (!threadpool.IsIdle) {
-                                processing = false;
+                    allIdle = true;
+                    foreach (var thread in ThreadList) {
+                        if (groupid == thread.GroupID) {
+                            if (!thread.IsIdle) {
+                                allIdle = false;
                                 continue;
                             }
                         }
                     }
-                } while (!processing);
+                } while (!allIdle);
             }
             return;
         }
