@@ -151,15 +151,15 @@ namespace Cmn
 				// 150/250 = 0.6.
 				if( fLum <= 0.5 )
 				{
-					fSat = fDelta / (float)( nMax + nMin );
+					fSat = fDelta / ( nMax + nMin );
 				}
 				else
 				{
-					fSat = fDelta / (float)( 2 * 255 - nMax - nMin );
+					fSat = fDelta / ( 2 * 255 - nMax - nMin );
 				}
-				float fRD = (float)( nMax - color.R ) / fDelta;
-				float fGD = (float)( nMax - color.G ) / fDelta;
-				float fBD = (float)( nMax - color.B ) / fDelta;
+				float fRD = ( nMax - color.R ) / fDelta;
+				float fGD = ( nMax - color.G ) / fDelta;
+				float fBD = ( nMax - color.B ) / fDelta;
 
 				// The largest channel picks the sector centre (red 0, green 120, blue 240) and the
 				// other two shift it by up to 60 degrees; e.g. (200,100,50) gives fBD 1, fGD
@@ -202,7 +202,7 @@ namespace Cmn
 			float fHue, fSat;
 			// Value is the largest channel over 255 and saturation the spread over that maximum,
 			// so (128,64,0) gives value 0.502, saturation 1 and hue 30.
-			double fVal = nMax / 255.0f;
+			float fVal = nMax / 255.0f;
 			float fDelta = nMax - nMin;
 			// Black (nMax 0) and greys get hue and saturation 0, avoiding division by zero.
 			if( nMax == 0 || fDelta == 0.0f )
@@ -213,9 +213,9 @@ namespace Cmn
 			else
 			{
 				fSat = fDelta / nMax;
-				float fRD = (float)( nMax - color.R ) / fDelta;
-				float fGD = (float)( nMax - color.G ) / fDelta;
-				float fBD = (float)( nMax - color.B ) / fDelta;
+				float fRD = ( nMax - color.R ) / fDelta;
+				float fGD = ( nMax - color.G ) / fDelta;
+				float fBD = ( nMax - color.B ) / fDelta;
 
 				if( nMax == color.R )	{ fHue = 60.0f * ( fBD - fGD); }
 				else if( nMax == color.G ) { fHue = 60.0f * ( 2 + fRD - fBD); }
@@ -233,7 +233,7 @@ namespace Cmn
                     value = fSat;
                     break;
                 case 2:
-                    value = (float)fVal;
+                    value = fVal;
                     break;
 			}
 			return value;

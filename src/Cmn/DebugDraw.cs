@@ -83,10 +83,8 @@ namespace Cmn
         {
             // Default Begin draws in call order, so each box sits under its own text.
             SpriteBatch.Begin();
-            foreach (jFontBuf aFontBuf in fontBufList)
+            foreach (jFontBuf fontBuf in fontBufList)
             {
-                jFontBuf fontBuf = aFontBuf;
-
                 Vector2 fontSize = fontBuf.spriteFont.MeasureString(fontBuf.text);
 
                 // 背景の矩形をレイアウトシステムによって用意された領域に配置する

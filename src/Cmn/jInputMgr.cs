@@ -45,7 +45,7 @@ namespace Cmn
         {
             for (int i = 0; i < 4; i++)
             {
-                if (IsButtonPress((PlayerIndex)i, aButton))
+                if (IsButtonPress(i, aButton))
                     return true;
             }
             return false;
